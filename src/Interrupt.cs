@@ -19,7 +19,6 @@ public class Interrupt : MonoBehaviour
   }
 
   /// <summary>
-  /// Advances by one fixed unit per call rather than by frame time, so the duration counts calls.
   /// Returns true while the interrupt is still running.
   /// </summary>
   public bool Update()

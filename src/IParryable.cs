@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IParryable
+{
+    Vector3 GetParryDirection();
+    void GetParried();
+}
