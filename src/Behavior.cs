@@ -13,7 +13,8 @@ public class Behavior : InputSource
     Queue<float[]> cachedScores = new Queue<float[]>();
     public int reactionTimeInFrames;
 
-    Command plannedInput;
+    // Until the first think the unit stands still; a default Command would be a primary attack at the origin.
+    Command plannedInput = new Command(Command.Type.Movement, Vector3.zero);
     
     public Behavior(int reactionTimeInFrames, params Strategy[] strategies)
     {
