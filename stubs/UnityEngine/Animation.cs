@@ -29,11 +29,6 @@ public class Animator : Behaviour
         floats[name] = value;
     }
 
-    public float GetFloat(string name)
-    {
-        return floats.TryGetValue(name, out float value) ? value : 0f;
-    }
-
     public void SetTrigger(string name)
     {
         triggers.Add(name);

@@ -264,8 +264,7 @@ public struct Quaternion
 
 public static class Mathf
 {
-    public const float PI = (float)Math.PI;
-    public const float Deg2Rad = PI / 180f;
+    public const float Deg2Rad = (float)Math.PI / 180f;
     public const float Rad2Deg = 57.29578f;
     public const float Infinity = float.PositiveInfinity;
 
@@ -287,12 +286,7 @@ public static class Mathf
     public static float Sign(float f) => f >= 0f ? 1f : -1f;
     public static float Sqrt(float f) => (float)Math.Sqrt(f);
     public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-    public static float Floor(float f) => (float)Math.Floor(f);
     public static int FloorToInt(float f) => (int)Math.Floor(f);
-    public static int RoundToInt(float f) => (int)Math.Round(f);
-    public static float Acos(float f) => (float)Math.Acos(f);
-    public static float Cos(float f) => (float)Math.Cos(f);
-    public static float Sin(float f) => (float)Math.Sin(f);
 }
 
 public struct Color : IEquatable<Color>

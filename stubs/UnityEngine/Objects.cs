@@ -82,11 +82,6 @@ public class GameObject : Object
     internal bool inScene;
     private bool active = true;
 
-    public GameObject()
-        : this("New Game Object")
-    {
-    }
-
     public GameObject(string name)
     {
         this.name = name;

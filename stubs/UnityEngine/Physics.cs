@@ -9,9 +9,6 @@ public abstract class Collider : Component
     // Distance from the point to the collider's volume in world space (0 inside).
     internal abstract float Distance(Vector3 point);
 
-    // The point of the collider's volume nearest to the given point.
-    internal abstract Vector3 ClosestPoint(Vector3 point);
-
     // Distance along the ray (unit direction) to where it enters the volume; false when it misses
     // or starts inside.
     internal abstract bool Intersect(Vector3 origin, Vector3 direction, out float distance);
@@ -33,14 +30,6 @@ public class SphereCollider : Collider
     internal override float Distance(Vector3 point)
     {
         return Math.Max(0f, Vector3.Distance(point, WorldCenter) - WorldRadius);
-    }
-
-    internal override Vector3 ClosestPoint(Vector3 point)
-    {
-        Vector3 c = WorldCenter;
-        Vector3 offset = point - c;
-        float r = WorldRadius;
-        return offset.magnitude <= r ? point : c + offset.normalized * r;
     }
 
     internal override bool Intersect(Vector3 origin, Vector3 direction, out float distance)
@@ -93,7 +82,8 @@ public class BoxCollider : Collider
         return Vector3.Distance(point, ClosestPoint(point));
     }
 
-    internal override Vector3 ClosestPoint(Vector3 point)
+    // The point of the box nearest to the given point.
+    private Vector3 ClosestPoint(Vector3 point)
     {
         Vector3 c = WorldCenter;
         Vector3 h = HalfExtents;
@@ -150,7 +140,6 @@ public struct RaycastHit
 {
     public Collider collider { get; internal set; }
     public Transform transform => collider == null ? null : collider.transform;
-    public Vector3 point { get; set; }
     public float distance { get; set; }
 }
 
@@ -190,7 +179,7 @@ public static class Physics
             if (collider.Intersect(origin, d, out float distance) && distance <= maxDistance && (!hit || distance < hitInfo.distance))
             {
                 hit = true;
-                hitInfo = new RaycastHit { collider = collider, point = origin + d * distance, distance = distance };
+                hitInfo = new RaycastHit { collider = collider, distance = distance };
             }
         }
         return hit;
@@ -210,8 +199,7 @@ public static class Physics
                 : SweepConvex(collider, origin, d, length, radius, out distance);
             if (touches)
             {
-                Vector3 centre = origin + d * distance;
-                hits.Add(new RaycastHit { collider = collider, point = collider.ClosestPoint(centre), distance = distance });
+                hits.Add(new RaycastHit { collider = collider, distance = distance });
             }
         }
         return hits.ToArray();
