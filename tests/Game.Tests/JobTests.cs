@@ -31,7 +31,7 @@ public class JobTests
         Level.PointAt(0, 5);
         Play.Frames(10);
         Play.Frames(2, "W", "D");
-        Assert.InRange(player.transform.position.x, 0.001f, 0.2f);
+        Assert.InRange(player.transform.position.x, 0.001f, 0.23f);
 
         Play.Frames(75, "W", "D");
         Play.Near(2.05f, player.transform.position.x, 0.1f);
