@@ -150,8 +150,13 @@ public class Pathing : MonoBehaviour
     /// </summary>
     public static bool IsPathable(Vector3 position, float radius)
     {
-        return Physics.Raycast(position + Vector3.up, Vector3.down, 10f, LayerLibrary.terrainLayer)
+        return HasGround(position)
             && Physics.OverlapSphereNonAlloc(position + Vector3.up * 0.5f, radius, new Collider[1], LayerLibrary.wallLayer) == 0;
+    }
+
+    private static bool HasGround(Vector3 position)
+    {
+        return Physics.Raycast(position + Vector3.up, Vector3.down, 10f, LayerLibrary.terrainLayer);
     }
 
     /// <summary>
@@ -162,8 +167,7 @@ public class Pathing : MonoBehaviour
         float distance = Vector3.Distance(from, to);
         for (float travelled = 0; travelled < distance + holeCheckStep; travelled += holeCheckStep)
         {
-            Vector3 point = Vector3.MoveTowards(from, to, travelled);
-            if (!Physics.Raycast(point + Vector3.up, Vector3.down, 10f, LayerLibrary.terrainLayer))
+            if (!HasGround(Vector3.MoveTowards(from, to, travelled)))
             {
                 return false;
             }
