@@ -52,7 +52,7 @@ public class Main : MonoBehaviour
             return;
         }
 
-        levelTime = Mathf.Max(0, levelTime - Time.deltaTime);
+        ShortenLevelTime(Time.deltaTime);
         if (levelTime <= 0 && player.LoadedForPlay && !player.dead)
         {
             player.Die();
