@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// A circle's sector: angle, in radians, reaches to either side of the direction.
+/// A circle's sector: angle, in radians, is its whole arc, centred on the direction.
 /// </summary>
 public class SectorSearchArea : ISearchArea
 {
@@ -20,7 +20,7 @@ public class SectorSearchArea : ISearchArea
         Vector3 center = new Vector3(position.x, 0, position.z);
         Vector3 facing = new Vector3(direction.x, 0, direction.z);
         return Main.GetLoadedUnits().FindAll(unit => Vector3.Distance(unit.GetPosition(), center) <= radius * ratio
-            && Vector3.Angle(facing, unit.GetPosition() - center) * Mathf.Deg2Rad <= angle);
+            && Vector3.Angle(facing, unit.GetPosition() - center) * Mathf.Deg2Rad <= angle / 2);
     }
 
     public void PlaceSplat(Splat splat, Vector3 casterPosition, Vector3 offset, Vector3 direction, Transform follow)

@@ -66,13 +66,14 @@ public class RuleTests
     [Fact]
     public void SearchAreasFindTheUnitsInTheirShapeAndGrowWithTheRatio()
     {
-        Unit[] units = Play.Start("Apple:Player@0,0", "Apple:Dead@0,2", "Apple:Dead@2,0", "Apple:Dead@0,-2", "Apple:Dead@1,4");
+        Unit[] units = Play.Start("Apple:Player@0,0", "Apple:Dead@0,2", "Apple:Dead@2,0", "Apple:Dead@0,-2", "Apple:Dead@1,4",
+            "Apple:Dead@-1,2.6", "Apple:Dead@2,2");
         Vector3 ahead = Vector3.forward;
 
         Assert.Equal(4, new CircularSearchArea(2.5f).GetTargets(Vector3.zero, Vector3.zero, 1).Count);
         Assert.Equal(new[] { units[0] }, new CircularSearchArea(2.5f).GetTargets(Vector3.zero, Vector3.zero, 0.5f));
-        Assert.Equal(new[] { units[1], units[0] }, new SectorSearchArea(3, Mathf.Deg2Rad * 60).GetTargets(Vector3.zero, ahead, 1));
-        Assert.Equal(4, new SectorSearchArea(3, 180f).GetTargets(Vector3.zero, ahead, 1).Count);
+        Assert.Equal(new[] { units[1], units[5], units[0] }, new SectorSearchArea(3, Mathf.Deg2Rad * 60).GetTargets(Vector3.zero, ahead, 1));
+        Assert.Equal(6, new SectorSearchArea(3, 180f).GetTargets(Vector3.zero, ahead, 1).Count);
         Assert.Equal(new[] { units[1], units[0] }, new RectangularSearchArea(1, 3).GetTargets(Vector3.zero, ahead, 1));
         Assert.Equal(new[] { units[0] }, new RectangularSearchArea(1, 3).GetTargets(Vector3.zero, ahead, 0.5f));
 
