@@ -160,7 +160,8 @@ public class AnimationTriggerComponent : ActionComponent {
 
 /// <summary>
 /// Disables pivots when the stage starts and enables them again after endDuration or when the stage
-/// finishes, whichever comes first. The reenabled flag keeps them from being enabled twice.
+/// finishes or is cancelled, whichever comes first. The reenabled flag keeps them from being
+/// enabled twice.
 /// </summary>
 public class DisablePivotsComponent : ActionComponent {
     public DisablePivotsComponent(Unit caster, float endDuration){
@@ -194,6 +195,11 @@ public class DisablePivotsComponent : ActionComponent {
                 reenabled = true;
             }
         }
+    }
+
+    public override void OnCancel()
+    {
+        OnFinish();
     }
 
     public override void OnFinish()
@@ -235,6 +241,7 @@ public class JumpComponent : ActionComponent{
 
     float height;
     Unit caster;
+    bool jumping;
 
     public override void Update(float timeDelta, float currentTime, float maxTime)
     {
@@ -249,13 +256,23 @@ public class JumpComponent : ActionComponent{
     public override void OnStart()
     {
         // Collision is turned off and falling is blocked during the jump so the unit is not pushed
-        // or dropped in midair. OnFinish puts it back on the ground at y 0.
+        // or dropped in midair. OnFinish, or OnCancel while the jump runs, puts it back on the
+        // ground at y 0.
         caster.GetCollisionAgent().disabled = true;
         caster.canFall = false;
+        jumping = true;
+    }
+
+    public override void OnCancel()
+    {
+        if (jumping){
+            OnFinish();
+        }
     }
 
     public override void OnFinish()
     {
+        jumping = false;
         caster.GetCollisionAgent().disabled = false;
         caster.canFall = true;
         caster.transform.position = new Vector3(caster.transform.position.x, 0, caster.transform.position.z);
@@ -336,8 +353,10 @@ public class MoveComponent : ActionComponent{
         if (easeIn & easeOut){
             // Easing loses distance, so the speed is raised to keep the total the same. With 10%
             // spent easing at each end, the speed divides by 0.9; with easing at one end only, it
-            // divides by 0.95. For example, 9 becomes 10.
+            // divides by 0.95; with no easing it stays. For example, 9 becomes 10.
             this.moveSpeed = moveSpeed / (1.0f - easingInOutRatio);
+        } else if (!easeIn & !easeOut){
+            this.moveSpeed = moveSpeed;
         } else {
             this.moveSpeed = moveSpeed / (1.0f - easingInOutRatio / 2.0f);
         }
@@ -392,13 +411,13 @@ public class MoveComponent : ActionComponent{
                         }
                 } else {
                     float noEasingOutTime = 0.9f * moveTime;
-                    if (newTime < noEasingOutTime){
+                    if (!easeOut || newTime < noEasingOutTime){
                         relevantMove = moveSpeed * (newTime); // remaining counts for all until start of ease out
                     } else { // ease out
                         float easingOutTime = easingInOutRatio * moveTime;
                         float relevantTime = newTime - noEasingOutTime;
-                        // Without ease-in, speed is constant until 90% of moveTime and then slows
-                        // linearly to zero.
+                        // Without ease-in, speed is constant until 90% of moveTime and then, with
+                        // ease-out, slows linearly to zero.
                         relevantMove = moveSpeed * (newTime - relevantTime*relevantTime / 2 / easingOutTime);
                     }
                 }

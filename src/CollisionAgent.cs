@@ -161,10 +161,12 @@ public class CollisionAgent
   }
 
   /// <summary>
-  /// Distance over time t under constant deceleration, v*t - 40*t²/2, floored at 0.
+  /// Distance over time t under constant deceleration, v*t - 40*t²/2, with t capped at the
+  /// stopping time v/40, past which the unit stays where it stopped.
   /// </summary>
   public Vector3 ExpectedTravel(float time)
   {
+    time = Mathf.Min(time, velocity.magnitude / deceleration);
     return velocity.normalized * Mathf.Max(0, velocity.magnitude * time - deceleration * time * time / 2);
   }
 

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Stun priority is far above the parry values, so a stun wins over either parry outcome.
 /// </summary>
-public class Interrupt : MonoBehaviour
+public class Interrupt
 {
   public static float stunPriority = 100;
   public static float parryPriority = 1;

@@ -63,9 +63,9 @@ public class TargetLibrary
         {
             if(other != caster)
             {
-                // Dividing by the distance gives a unit vector pointing away from each ally. A
-                // co-located ally would divide by zero.
-                total += (caster.transform.position - other.transform.position) / Vector3.Distance(caster.transform.position, other.transform.position);
+                // Dividing by the squared distance gives a vector pointing away from each ally with
+                // a length of one over the distance. A co-located ally would divide by zero.
+                total += (caster.transform.position - other.transform.position) / (caster.transform.position - other.transform.position).sqrMagnitude;
             }
         }
         return total.normalized;   

@@ -239,6 +239,7 @@ public class Unit : LevelLayerObject, IParryable, IHaveCollisionAgent
         {
             currentParry.transform.SetParent(null);
             currentParry.Recycle();
+            currentParry = null;
         }
 
         Recycle();

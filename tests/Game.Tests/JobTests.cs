@@ -172,6 +172,17 @@ public class JobTests
         Assert.True(Play.Until(() => Level.HealthOnBar(units[1]) < 3, 40));
         Play.Near(-5.6f, units[0].transform.position.z, 0.1f);
         Assert.Equal(2, Level.HealthOnBar(units[1]));
+
+        // A leap cancelled in midair, as a transfer into the leaping body does, lands the unit.
+        units = Play.Start("Pear:Player@0,-6");
+        Level.PointAt(0, 5);
+        Play.Frames(10, "Mouse0");
+        Play.Frames(20, "Mouse0", "Mouse1");
+        Assert.True(Play.Until(() => units[0].transform.position.y > 1f, 40));
+        units[0].ResetAllAbilities();
+        Assert.Equal(0, units[0].transform.position.y);
+        Assert.False(units[0].GetCollisionAgent().disabled);
+        Assert.True(units[0].canFall);
     }
 
     [Fact]

@@ -217,6 +217,7 @@ public class RuleTests
 
         float start = units[1].transform.position.x;
         units[1].GetCollisionAgent().AddVelocity(new Vector3(10, 0, 0));
+        Play.Near(1.25f, units[1].GetCollisionAgent().ExpectedTravel(0.5f).x, 0.01f);
         Play.Frames(20);
         float stopped = units[1].transform.position.x;
         Play.Near(start + 1.35f, stopped, 0.15f);
