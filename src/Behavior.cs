@@ -54,13 +54,13 @@ public class Behavior : InputSource
         // Starting at -1 with a strict comparison means that if every score is -1, bestStrategy
         // stays null and GetOutput throws.
         float bestScore = -1;
-        string dbwuy = "";
+        string scoreDebugText = "";
         for (int ii = 0; ii < strategies.Length; ii++)
         {
             // Instant strategies read this think's scores, bypassing the reaction delay.
             float score = strategies[ii].scoredInstantly ? scores[ii] : finalScores[ii];
 
-            dbwuy += $"{score.ToString("F2")} ";
+            scoreDebugText += $"{score.ToString("F2")} ";
             if (score > bestScore) 
             {
                 bestScore = score;
