@@ -78,7 +78,7 @@ public class Behavior : InputSource
     /// Thinks run at a fixed 50 per second, so one frame of reaction is 20ms; 10 frames is about
     /// 0.2s.
     /// </summary>
-    float thinkDelay = 1f / (float)50;
+    float thinkDelay = 1f / 50;
 
     private void TryThink()
     {
