@@ -48,9 +48,9 @@ public class Apple : Unit, ILevelLayerOptions, IGiveAIInfo
     /// </summary>
     private float attackRadius = 3f;
     /// <summary>
-    /// Degrees to either side that target area is extended to.
+    /// Degrees of the target area's whole arc, centred on the facing.
     /// </summary>
-    private float degs = 136f;
+    private float attackAngle = 136f;
 
     /// <summary>
     /// Builds the actions. The primary action channels while travelling forward, holds, readies and then deals the attack damage.
@@ -68,7 +68,7 @@ public class Apple : Unit, ILevelLayerOptions, IGiveAIInfo
         AnimationTriggerComponent stop = new AnimationTriggerComponent(this, "Idle", false, primaryTravelTime);
 
         // Setup attack target to search
-        SearchChannelComponent area = new SearchChannelComponent(this, new ObjectPool<Splat>("AppleAttackSplat", 5), new SectorSearchArea(attackRadius, Mathf.Deg2Rad * degs), 1.0f, true);
+        SearchChannelComponent area = new SearchChannelComponent(this, new ObjectPool<Splat>("AppleAttackSplat", 5), new SectorSearchArea(attackRadius, Mathf.Deg2Rad * attackAngle), 1.0f, true);
 
         // Attack component
         SearchExecuteComponent findArea = new SearchExecuteComponent(area, null, null, 1f, true, true, false, SearchExecuteComponent.Type.Fixed);
