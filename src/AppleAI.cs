@@ -131,9 +131,9 @@ public class AppleAI
         Strategy holdAttackIrregular = new Strategy(() => {return CommandLibrary.HoldAttack(caster);}, () => {return ScoreLibrary.HoldAttackScore(caster, 0.5f);}, true);
         Strategy holdAttackIrregularShorter = new Strategy(() => {return CommandLibrary.HoldAttack(caster);}, () => {return ScoreLibrary.HoldAttackScoreShorter(caster, 0.5f);}, true);
         Strategy parry = new Strategy(() => {return CommandLibrary.Attack(caster);}, () => {return ScoreLibrary.ParryScore(caster, 0.8f);}, true);
-        Strategy parry2 = new Strategy(() => {return CommandLibrary.Attack(caster);}, () => {return ScoreLibrary.AdvancedParryScore(caster, 0.8f);}, true);
+        Strategy advancedParry = new Strategy(() => {return CommandLibrary.Attack(caster);}, () => {return ScoreLibrary.AdvancedParryScore(caster, 0.8f);}, true);
         Strategy defensive = new Strategy(() => {return DefensiveSecondary(caster);}, () => {return DefensiveSecondaryScore(caster, 0.75f);}, true);
-        Strategy defensive2 = new Strategy(() => {return DefensiveSecondary(caster);}, () => {return AdvancedDefensiveSecondaryScore(caster, 0.75f);}, true);
+        Strategy advancedDefensive = new Strategy(() => {return DefensiveSecondary(caster);}, () => {return AdvancedDefensiveSecondaryScore(caster, 0.75f);}, true);
         Strategy aggressive = new Strategy(() => {return AggressiveSecondary(caster);}, () => {return AggressiveSecondaryScore(caster, 0.7f);});
         Strategy fakeout = new Strategy(() => {return FakeoutSecondary(caster);}, () => {return FakeoutSecondaryScore(caster, 0.75f);}, true);
         Strategy followup = new Strategy(() => {return AggressiveSecondary(caster);}, () => {return FollowupScore(caster, 0.7f);});
@@ -161,7 +161,7 @@ public class AppleAI
             case Type.Beast:
                 return new Behavior(5, leadingAttack, holdAttackIrregularShorter, basicFollow, aggressive, parry);
             case Type.Followup:
-                return new Behavior(5, leadingAttack, holdAttackIrregular, stayAtRangeSurround, defensive2, parry2, followup);
+                return new Behavior(5, leadingAttack, holdAttackIrregular, stayAtRangeSurround, advancedDefensive, advancedParry, followup);
             case Type.Duelist:
                 return new Behavior(5, comboAttack, holdAttackIrregularShorter, basicFollow, stayAtRangeStrategy, fakeout, parry);
             default:

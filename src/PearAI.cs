@@ -145,7 +145,7 @@ public class PearAI{
         );
 
         //Charge
-        Strategy holdAttack2Strategy = new Strategy(
+        Strategy holdAttackShorterStrategy = new Strategy(
             new Strategy.NoStatusOutput(() => {
                 return CommandLibrary.HoldAttack(caster);
             }),
@@ -155,7 +155,7 @@ public class PearAI{
             true
         );
 
-        Strategy hold3AttackStrategy = new Strategy(
+        Strategy alwaysHoldAttackStrategy = new Strategy(
             new Strategy.NoStatusOutput(() => {
                 return CommandLibrary.HoldAttack(caster);
             }),
@@ -222,7 +222,7 @@ public class PearAI{
 
         switch(type){
             case Type.Training: {
-                return new Behavior(15, attackStrategy, moveToPlayerStrategy, hold3AttackStrategy); 
+                return new Behavior(15, attackStrategy, moveToPlayerStrategy, alwaysHoldAttackStrategy); 
             }
             case Type.Basic: {
                 return new Behavior(13, attackStrategy, moveToPlayerStrategy, stayAtRangeStrategy); 
@@ -237,7 +237,7 @@ public class PearAI{
                 return new Behavior(5, attackStrategy, followupAdvanceStrategy, followupSecondaryStrategy, defensiveSecondaryStrategy);
             }
             default: {
-                return new Behavior(15, attackStrategy, moveToPlayerStrategy, hold3AttackStrategy);
+                return new Behavior(15, attackStrategy, moveToPlayerStrategy, alwaysHoldAttackStrategy);
             }
 
         }
