@@ -120,9 +120,9 @@ public class AnimationTriggerComponent : ActionComponent {
 	/// With delay greater than 0 the trigger fires after that many seconds of stage time; otherwise
 	/// it fires at once when the stage starts.
 	/// </summary>
-	public AnimationTriggerComponent(Unit caster, string boolName, bool arms = true, float delay = -1){
+	public AnimationTriggerComponent(Unit caster, string triggerName, bool arms = true, float delay = -1){
         this.caster = caster;
-        this.boolName = boolName;
+        this.triggerName = triggerName;
         this.delay = delay;
         this.arms = arms;
         if (delay > 0) {
@@ -130,7 +130,7 @@ public class AnimationTriggerComponent : ActionComponent {
         }
     }
 
-    string boolName;
+    string triggerName;
     Unit caster;
     bool arms;
 
@@ -140,7 +140,7 @@ public class AnimationTriggerComponent : ActionComponent {
     public override void OnStart()
     {
         if (delay <= 0) {
-            caster.animations.SetTrigger(boolName, arms);
+            caster.animations.SetTrigger(triggerName, arms);
         } else {
             delayTimer.Activate(false);
         }
@@ -152,7 +152,7 @@ public class AnimationTriggerComponent : ActionComponent {
         if (delay > 0 && !delayTimer.done) {
             delayTimer.AddTime(-timeDelta);
             if (delayTimer.done) {
-                caster.animations.SetTrigger(boolName, arms);
+                caster.animations.SetTrigger(triggerName, arms);
             }
         }
     }
