@@ -135,28 +135,27 @@ public class TargetLibrary
     /// </summary>
     public static Vector3 TryDirections(Unit caster, Vector3 startPos, int numDirectionsEachSide, float distance)
     {
-        Vector3 dir = startPos - caster.transform.position;
-        dir = dir.normalized;
-        Vector3 dir0 = dir;
+        Vector3 clockwiseDir = (startPos - caster.transform.position).normalized;
+        Vector3 counterClockwiseDir = clockwiseDir;
         float angleInc = 180f / (numDirectionsEachSide - 1);
         float radius = caster.GetCollisionAgent().GetColliderRadius();
         for(int ii = 0; ii < numDirectionsEachSide; ii++)
         {
-            Vector3 newStart1 = caster.transform.position + dir * distance;
-            Vector3 newStart2 = caster.transform.position + dir0 * distance;
-            bool path1 = Pathing.DirectPathHasNoHoles(caster.transform.position, newStart1, radius);
-            bool path2 = Pathing.DirectPathHasNoHoles(caster.transform.position, newStart2, radius);
-            if(path1)
+            Vector3 clockwiseStart = caster.transform.position + clockwiseDir * distance;
+            Vector3 counterClockwiseStart = caster.transform.position + counterClockwiseDir * distance;
+            bool clockwiseHasNoHoles = Pathing.DirectPathHasNoHoles(caster.transform.position, clockwiseStart, radius);
+            bool counterClockwiseHasNoHoles = Pathing.DirectPathHasNoHoles(caster.transform.position, counterClockwiseStart, radius);
+            if(clockwiseHasNoHoles)
             {
                 // The clockwise candidate wins ties, so it is preferred at each angle.
-                return newStart1;
+                return clockwiseStart;
             }
-            if(path2)
+            if(counterClockwiseHasNoHoles)
             {
-                return newStart2;
+                return counterClockwiseStart;
             }
-            dir = Quaternion.Euler(0f, angleInc, 0f) * dir;
-            dir0 = Quaternion.Euler(0f, -angleInc, 0f) * dir0;
+            clockwiseDir = Quaternion.Euler(0f, angleInc, 0f) * clockwiseDir;
+            counterClockwiseDir = Quaternion.Euler(0f, -angleInc, 0f) * counterClockwiseDir;
         }
         // Falls back to the untested start position if every direction has holes.
         return startPos;
