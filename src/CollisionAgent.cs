@@ -17,7 +17,7 @@ public class CollisionAgent
   public Transform transform { get; private set; }
   public GetSpeedDelegate GetExpectedSpeed { get; private set; }
 
-  SphereCollider C;
+  SphereCollider sphereCollider;
   float mass = 1f;
   const float deceleration = 40;
 
@@ -30,9 +30,9 @@ public class CollisionAgent
 
   public bool disabled;
 
-  public CollisionAgent(SphereCollider C, Transform parent, float mass, GetSpeedDelegate speedDelegate, OnMoveDelegate OnMove)
+  public CollisionAgent(SphereCollider sphereCollider, Transform parent, float mass, GetSpeedDelegate speedDelegate, OnMoveDelegate OnMove)
   {
-    this.C = C;
+    this.sphereCollider = sphereCollider;
     this.mass = mass;
     transform = parent;
     GetExpectedSpeed = speedDelegate;
@@ -41,7 +41,7 @@ public class CollisionAgent
 
   public float GetColliderRadius()
   {
-    return C.radius * transform.localScale.x;
+    return sphereCollider.radius * transform.localScale.x;
   }
 
   public void GetColliderOverlap()
@@ -114,13 +114,13 @@ public class CollisionAgent
     spacingDir = Vector3.zero;
     while (currentOverlap.Count > 0)
     {
-      CollisionAgent o = currentOverlap.Pop();
+      CollisionAgent other = currentOverlap.Pop();
       // Each agent moves half of the overlap. Two agents with radius 0.5 at a distance of 0.8 each
       // move 0.1, scaled by the mass ratio.
-      float force = (this.GetColliderRadius() + o.GetColliderRadius() - Vector3.Distance(transform.position, o.transform.position)) / 2;
-      float forceTransfer = (mass + o.mass) / mass / 2;
+      float force = (this.GetColliderRadius() + other.GetColliderRadius() - Vector3.Distance(transform.position, other.transform.position)) / 2;
+      float forceTransfer = (mass + other.mass) / mass / 2;
       // Agents at the same position give a zero push direction.
-      spacingDir += Vector3.Normalize(transform.position - o.transform.position) * force * forceTransfer;
+      spacingDir += Vector3.Normalize(transform.position - other.transform.position) * force * forceTransfer;
     }
 
     while (wallOverlap.Count > 0)
