@@ -588,8 +588,7 @@ public class SearchChannelComponent : ActionComponent {
     }
 
     private void CreateSplat(){
-        Splat splat = splatPool.Give();
-        this.splat = splat;
+        splat = splatPool.Give();
         search.PlaceSplat(splat, caster.transform.position, offset, direction, follow ? caster.transform : null);
     }
 

@@ -166,9 +166,8 @@ public class SearchExecuteComponent : ActionComponent
 
   void CreateSplat()
   {
-    Splat splat = splatPool.Give();
-    this.splat = splat;
-    search.PlaceSplat(this.splat, caster.transform.position, offset, direction, follow ? caster.transform : null);
+    splat = splatPool.Give();
+    search.PlaceSplat(splat, caster.transform.position, offset, direction, follow ? caster.transform : null);
   }
 
   /// <summary>
