@@ -37,11 +37,11 @@ public class UnitMaterials : MonoBehaviour
     /// <summary>
     /// A property block changes the colour per renderer without making a new material instance.
     /// </summary>
-    private void SetRendererProperty(MeshRenderer renderer, Color property)
+    private void SetRendererProperty(MeshRenderer renderer, Color color)
     {
         MaterialPropertyBlock propertyBlock = new MaterialPropertyBlock();
         renderer.GetPropertyBlock(propertyBlock);
-        propertyBlock.SetColor("_Color", property);
+        propertyBlock.SetColor("_Color", color);
         renderer.SetPropertyBlock(propertyBlock);
     }
 
