@@ -76,12 +76,12 @@ public class Pear : Unit, ILevelLayerOptions, IGiveAIInfo
         });
 
         // Secondary action, missile launch and back step
-        MissileComponent[] onMeleeAttackMissile = new MissileComponent[] { new DelayedExplosionMissileComponent(new ObjectPool<AnimatedEffect>(
+        MissileComponent[] missileComponents = new MissileComponent[] { new DelayedExplosionMissileComponent(new ObjectPool<AnimatedEffect>(
                         "PearSecondaryMissileImpact", 5), 0, 17, .05f, new CircularSearchArea(1.5f), false) };
         AnimationTriggerComponent missileTrigger = new AnimationTriggerComponent(this, "Missile", false, -1);
         // The missile carries a delayed explosion with a 1.5 unit circular area that fires on
         // impact.
-        ActionComponent launch = new LaunchMissileComponent(this, new ObjectPool<Missile>("PearSecondaryMissile", 5), onMeleeAttackMissile, 10f, 8f, 0, false, true);
+        ActionComponent launch = new LaunchMissileComponent(this, new ObjectPool<Missile>("PearSecondaryMissile", 5), missileComponents, 10f, 8f, 0, false, true);
         // Negative speed moves the unit backwards, covering secondaryMoveDistance in
         // secondaryMoveTime: 2.5 / 0.15 is about 16.7 units per second.
         ActionComponent backStep = new MoveComponent(transform, -(secondaryMoveDistance / secondaryMoveTime), secondaryMoveTime, 0, true, false);
